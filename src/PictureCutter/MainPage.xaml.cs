@@ -11,7 +11,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Shell;
-using Microsoft.Phone.Info;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.IO;
