@@ -161,7 +161,7 @@ namespace WindowsPhone
                     break;
                 case "tiles":
                     foreach (ShellTile tile in ShellTile.ActiveTiles)
-                        Print("tile " + tile.ToString().Replace("\t", " | "));
+                        Print(string.Format("tile {0} title=\"{1}\" backtitle=\"{2}\" background={3} backbackground={4}", tile.NavigationUri, tile.Data.Title, tile.Data.BackTitle, tile.Data.BackgroundImage, tile.Data.BackBackgroundImage));
                     break;
                 case "quit":
                     Close();
@@ -253,7 +253,7 @@ namespace WindowsPhone
             var s = new List<string>();
             var element = o as UIElement;
             if (element != null)
-                s.Add("visible=" + Flag(element.Visibility == Visibility.Visible) + " hit=" + Flag(element.IsHitTestVisible) + " opacity=" + Number(element.Opacity));
+                s.Add("visible=" + Flag(element.Visibility == Visibility.Visible) + " hit=" + Flag(element.IsHitTestVisible) + " opacity=" + Number(element.Opacity) + State(element.RenderTransform));
             if (o is Control)
                 s.Add("enabled=" + Flag(((Control)o).IsEnabled));
             if (o is TextBlock)

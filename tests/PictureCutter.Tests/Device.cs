@@ -55,10 +55,11 @@ namespace PictureCutter.Tests
             }
         }
 
-        // the named element's line in the last show
-        internal static string Line(string output, string name)
+        // the named element's line in the output's first, second... or last show
+        internal static string Line(string output, string name, int show = -1)
         {
-            return output.Split('\n').Last(l => l.StartsWith(name + " "));
+            string[] shows = ("\n" + output).Split("\npage ");
+            return shows[show < 0 ? shows.Length - 1 : show + 1].Split('\n').Last(l => l.StartsWith(name + " "));
         }
 
         internal static string StoreFile(string pattern)
