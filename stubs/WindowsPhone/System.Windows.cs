@@ -389,11 +389,9 @@ namespace System.Windows.Markup
 {
     public sealed class XmlLanguage
     {
-        public string IetfLanguageTag { get; private set; }
-
         public static XmlLanguage GetLanguage(string ietfLanguageTag)
         {
-            return new XmlLanguage { IetfLanguageTag = ietfLanguageTag };
+            return new XmlLanguage();
         }
     }
 
@@ -411,10 +409,7 @@ namespace System.Windows.Markup
 
 namespace System.Windows.Input
 {
-    public class GestureEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
-    }
+    public class GestureEventArgs : RoutedEventArgs { }
 
     public class ManipulationStartedEventArgs : RoutedEventArgs { }
 
@@ -514,11 +509,7 @@ namespace System.Windows.Navigation
         }
     }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Exception Exception { get; internal set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public sealed class NavigationService
     {
