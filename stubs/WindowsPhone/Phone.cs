@@ -87,6 +87,7 @@ namespace WindowsPhone
             }
         }
 
+        // as on the phone, the settings are saved when the app closes
         private void Close()
         {
             PhoneApplicationService.Current.RaiseClosing();
