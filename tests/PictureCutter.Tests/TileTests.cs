@@ -81,6 +81,9 @@ namespace PictureCutter.Tests
 
             Assert.Contains("tile /MainPage.xaml?id=" + id + "-L1&app=2 title=\"Web\" backtitle=\"\" background=isostore:/Shared/ShellContent/" + id
                 + "-L1-front.jpg backbackground=isostore:/Shared/ShellContent/" + id + "-L1-back.jpg", phone.Run("tiles\nquit\n"));
+
+            // the preview takes a title place before it is loaded, right after it is made
+            new AnimationTile().TitleVisibility = AnimationTile.TitleVisibilities.DisplayOnFront;
         }
 
         [Fact]

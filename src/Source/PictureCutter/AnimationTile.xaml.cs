@@ -102,6 +102,10 @@ namespace PictureCutter
 
         public void ResetAnimation()
         {
+            //Loaded前はタイマーがまだない
+            if (timAnimationIn == null)
+                return;
+
             timAnimationIn.Stop();
             timAnimationOut.Stop();
 
