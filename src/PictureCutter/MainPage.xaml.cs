@@ -631,22 +631,22 @@ namespace PictureCutter
             }
 
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameFront"))
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameFront"))
                 {
-                    adevice.Remove("ImageFilenameFront");
+                    setting.Remove("ImageFilenameFront");
                 }
-                if (adevice.Contains("ImageFilenameBack"))
+                if (setting.Contains("ImageFilenameBack"))
                 {
-                    adevice.Remove("ImageFilenameBack");
+                    setting.Remove("ImageFilenameBack");
                 }
-                if (adevice.Contains("SavedTransformFront"))
+                if (setting.Contains("SavedTransformFront"))
                 {
-                    adevice.Remove("SavedTransformFront");
+                    setting.Remove("SavedTransformFront");
                 }
-                if (adevice.Contains("SavedTransformBack"))
+                if (setting.Contains("SavedTransformBack"))
                 {
-                    adevice.Remove("SavedTransformBack");
+                    setting.Remove("SavedTransformBack");
                 }
                 imgPhoto.Source = null;
                 imgPhotoBack.Source = null;
@@ -700,14 +700,14 @@ namespace PictureCutter
                         SaveTransformFront(transform);
                     }
 
-                    IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                    if (adevice.Contains("ImageFilenameFront"))
+                    IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                    if (setting.Contains("ImageFilenameFront"))
                     {
-                        adevice.Remove("ImageFilenameFront");
+                        setting.Remove("ImageFilenameFront");
                     }
-                    if (adevice.Contains("SavedTransformFront"))
+                    if (setting.Contains("SavedTransformFront"))
                     {
-                        adevice.Remove("SavedTransformFront");
+                        setting.Remove("SavedTransformFront");
                     }
                     imgPhoto.Source = null;
                 }
@@ -724,14 +724,14 @@ namespace PictureCutter
                         SaveTransformBack(transformBack);
                     }
 
-                    IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                    if (adevice.Contains("ImageFilenameBack"))
+                    IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                    if (setting.Contains("ImageFilenameBack"))
                     {
-                        adevice.Remove("ImageFilenameBack");
+                        setting.Remove("ImageFilenameBack");
                     }
-                    if (adevice.Contains("SavedTransformBack"))
+                    if (setting.Contains("SavedTransformBack"))
                     {
-                        adevice.Remove("SavedTransformBack");
+                        setting.Remove("SavedTransformBack");
                     }
                     imgPhotoBack.Source = null;
                 }
@@ -1877,8 +1877,8 @@ namespace PictureCutter
         {
             get
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("IsLeftHand") == true && (bool)adevice["IsLeftHand"] == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("IsLeftHand") == true && (bool)setting["IsLeftHand"] == true)
                 {
                     return true;
                 }
@@ -1889,16 +1889,16 @@ namespace PictureCutter
             }
             set
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("IsLeftHand") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("IsLeftHand") == true)
                 {
-                    adevice["IsLeftHand"] = value;
+                    setting["IsLeftHand"] = value;
                 }
                 else
                 {
-                    adevice.Add("IsLeftHand", value);
+                    setting.Add("IsLeftHand", value);
                 }
-                adevice.Save();
+                setting.Save();
             }
         }
         // アクティブたイル数
@@ -1995,8 +1995,8 @@ namespace PictureCutter
         {
             get
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("IsLocked") == true && (bool)adevice["IsLocked"] == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("IsLocked") == true && (bool)setting["IsLocked"] == true)
                 {
                     return true;
                 }
@@ -2008,17 +2008,17 @@ namespace PictureCutter
             set
             {
                 bool before = false;
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("IsLocked") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("IsLocked") == true)
                 {
-                    before = (bool)adevice["IsLocked"];
-                    adevice["IsLocked"] = value;
+                    before = (bool)setting["IsLocked"];
+                    setting["IsLocked"] = value;
                 }
                 else
                 {
-                    adevice.Add("IsLocked", value);
+                    setting.Add("IsLocked", value);
                 }
-                adevice.Save();
+                setting.Save();
 
                 //ロック状態や変更中にはイベント抑止
                 imgPhoto.DoubleTap -= new EventHandler<GestureEventArgs>(imgPhoto_DoubleTap);
@@ -2063,10 +2063,10 @@ namespace PictureCutter
         {
             get
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameFront") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameFront") == true)
                 {
-                    return (string)adevice["ImageFilenameFront"];
+                    return (string)setting["ImageFilenameFront"];
                 }
                 else
                 {
@@ -2075,16 +2075,16 @@ namespace PictureCutter
             }
             set
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameFront") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameFront") == true)
                 {
-                    adevice["ImageFilenameFront"] = value;
+                    setting["ImageFilenameFront"] = value;
                 }
                 else
                 {
-                    adevice.Add("ImageFilenameFront", value);
+                    setting.Add("ImageFilenameFront", value);
                 }
-                adevice.Save();
+                setting.Save();
             }
         }
 
@@ -2093,10 +2093,10 @@ namespace PictureCutter
         {
             get
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameBack") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameBack") == true)
                 {
-                    return (string)adevice["ImageFilenameBack"];
+                    return (string)setting["ImageFilenameBack"];
                 }
                 else
                 {
@@ -2105,16 +2105,16 @@ namespace PictureCutter
             }
             set
             {
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameBack") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameBack") == true)
                 {
-                    adevice["ImageFilenameBack"] = value;
+                    setting["ImageFilenameBack"] = value;
                 }
                 else
                 {
-                    adevice.Add("ImageFilenameBack", value);
+                    setting.Add("ImageFilenameBack", value);
                 }
-                adevice.Save();
+                setting.Save();
             }
         }
 
@@ -2125,10 +2125,10 @@ namespace PictureCutter
             {
                 BitmapImage picture = new BitmapImage();
                 picture.CreateOptions = BitmapCreateOptions.None;
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameFront") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameFront") == true)
                 {
-                    string fileName = (string)adevice["ImageFilenameFront"];
+                    string fileName = (string)setting["ImageFilenameFront"];
                     using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         if (store.FileExists(fileName))
@@ -2159,10 +2159,10 @@ namespace PictureCutter
             {
                 BitmapImage picture = new BitmapImage();
                 picture.CreateOptions = BitmapCreateOptions.None;
-                IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-                if (adevice.Contains("ImageFilenameBack") == true)
+                IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+                if (setting.Contains("ImageFilenameBack") == true)
                 {
-                    string fileName = (string)adevice["ImageFilenameBack"];
+                    string fileName = (string)setting["ImageFilenameBack"];
                     using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         if (store.FileExists(fileName))
@@ -2190,10 +2190,10 @@ namespace PictureCutter
         private CompositeTransform GetTransformFront(CompositeTransform tr)
         {
             SerializableTransform czt = new SerializableTransform();
-            IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-            if (adevice.Contains("SavedTransformFront") == true)
+            IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+            if (setting.Contains("SavedTransformFront") == true)
             {
-                czt = (SerializableTransform)adevice["SavedTransformFront"];
+                czt = (SerializableTransform)setting["SavedTransformFront"];
                 tr.CenterX = czt.CenterX;
                 tr.CenterY = czt.CenterY;
                 tr.ScaleX = czt.ScaleX;
@@ -2214,26 +2214,26 @@ namespace PictureCutter
             czt.ScaleY = tr.ScaleY;
             czt.TranslateX = tr.TranslateX;
             czt.TranslateY = tr.TranslateY;
-            IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-            if (adevice.Contains("SavedTransformFront") == true)
+            IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+            if (setting.Contains("SavedTransformFront") == true)
             {
-                adevice["SavedTransformFront"] = czt;
+                setting["SavedTransformFront"] = czt;
             }
             else
             {
-                adevice.Add("SavedTransformFront", czt);
+                setting.Add("SavedTransformFront", czt);
             }
-            adevice.Save();
+            setting.Save();
         }
 
         // 裏面のTransformの取得
         private CompositeTransform GetTransformBack(CompositeTransform tr)
         {
             SerializableTransform czt = new SerializableTransform();
-            IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-            if (adevice.Contains("SavedTransformBack") == true)
+            IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+            if (setting.Contains("SavedTransformBack") == true)
             {
-                czt = (SerializableTransform)adevice["SavedTransformBack"];
+                czt = (SerializableTransform)setting["SavedTransformBack"];
                 tr.CenterX = czt.CenterX;
                 tr.CenterY = czt.CenterY;
                 tr.ScaleX = czt.ScaleX;
@@ -2254,16 +2254,16 @@ namespace PictureCutter
             czt.ScaleY = tr.ScaleY;
             czt.TranslateX = tr.TranslateX;
             czt.TranslateY = tr.TranslateY;
-            IsolatedStorageSettings adevice = IsolatedStorageSettings.ApplicationSettings;
-            if (adevice.Contains("SavedTransformBack") == true)
+            IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
+            if (setting.Contains("SavedTransformBack") == true)
             {
-                adevice["SavedTransformBack"] = czt;
+                setting["SavedTransformBack"] = czt;
             }
             else
             {
-                adevice.Add("SavedTransformBack", czt);
+                setting.Add("SavedTransformBack", czt);
             }
-            adevice.Save();
+            setting.Save();
         }
         #endregion
         
