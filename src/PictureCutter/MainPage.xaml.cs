@@ -2189,17 +2189,17 @@ namespace PictureCutter
         // 表面のTransformの取得
         private CompositeTransform GetTransformFront(CompositeTransform tr)
         {
-            SerializableTransform czt = new SerializableTransform();
+            SerializableTransform st = new SerializableTransform();
             IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
             if (setting.Contains("SavedTransformFront") == true)
             {
-                czt = (SerializableTransform)setting["SavedTransformFront"];
-                tr.CenterX = czt.CenterX;
-                tr.CenterY = czt.CenterY;
-                tr.ScaleX = czt.ScaleX;
-                tr.ScaleY = czt.ScaleY;
-                tr.TranslateX = czt.TranslateX;
-                tr.TranslateY = czt.TranslateY;
+                st = (SerializableTransform)setting["SavedTransformFront"];
+                tr.CenterX = st.CenterX;
+                tr.CenterY = st.CenterY;
+                tr.ScaleX = st.ScaleX;
+                tr.ScaleY = st.ScaleY;
+                tr.TranslateX = st.TranslateX;
+                tr.TranslateY = st.TranslateY;
             }
             return tr;
         }
@@ -2207,21 +2207,21 @@ namespace PictureCutter
         // 表面のTransformの保存
         private void SaveTransformFront(CompositeTransform tr)
         {
-            SerializableTransform czt = new SerializableTransform();
-            czt.CenterX = tr.CenterX;
-            czt.CenterY = tr.CenterY;
-            czt.ScaleX = tr.ScaleX;
-            czt.ScaleY = tr.ScaleY;
-            czt.TranslateX = tr.TranslateX;
-            czt.TranslateY = tr.TranslateY;
+            SerializableTransform st = new SerializableTransform();
+            st.CenterX = tr.CenterX;
+            st.CenterY = tr.CenterY;
+            st.ScaleX = tr.ScaleX;
+            st.ScaleY = tr.ScaleY;
+            st.TranslateX = tr.TranslateX;
+            st.TranslateY = tr.TranslateY;
             IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
             if (setting.Contains("SavedTransformFront") == true)
             {
-                setting["SavedTransformFront"] = czt;
+                setting["SavedTransformFront"] = st;
             }
             else
             {
-                setting.Add("SavedTransformFront", czt);
+                setting.Add("SavedTransformFront", st);
             }
             setting.Save();
         }
@@ -2229,17 +2229,17 @@ namespace PictureCutter
         // 裏面のTransformの取得
         private CompositeTransform GetTransformBack(CompositeTransform tr)
         {
-            SerializableTransform czt = new SerializableTransform();
+            SerializableTransform st = new SerializableTransform();
             IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
             if (setting.Contains("SavedTransformBack") == true)
             {
-                czt = (SerializableTransform)setting["SavedTransformBack"];
-                tr.CenterX = czt.CenterX;
-                tr.CenterY = czt.CenterY;
-                tr.ScaleX = czt.ScaleX;
-                tr.ScaleY = czt.ScaleY;
-                tr.TranslateX = czt.TranslateX;
-                tr.TranslateY = czt.TranslateY;
+                st = (SerializableTransform)setting["SavedTransformBack"];
+                tr.CenterX = st.CenterX;
+                tr.CenterY = st.CenterY;
+                tr.ScaleX = st.ScaleX;
+                tr.ScaleY = st.ScaleY;
+                tr.TranslateX = st.TranslateX;
+                tr.TranslateY = st.TranslateY;
             }
             return tr;
         }
@@ -2247,21 +2247,21 @@ namespace PictureCutter
         // 裏面のTransformの保存
         private void SaveTransformBack(CompositeTransform tr)
         {
-            SerializableTransform czt = new SerializableTransform();
-            czt.CenterX = tr.CenterX;
-            czt.CenterY = tr.CenterY;
-            czt.ScaleX = tr.ScaleX;
-            czt.ScaleY = tr.ScaleY;
-            czt.TranslateX = tr.TranslateX;
-            czt.TranslateY = tr.TranslateY;
+            SerializableTransform st = new SerializableTransform();
+            st.CenterX = tr.CenterX;
+            st.CenterY = tr.CenterY;
+            st.ScaleX = tr.ScaleX;
+            st.ScaleY = tr.ScaleY;
+            st.TranslateX = tr.TranslateX;
+            st.TranslateY = tr.TranslateY;
             IsolatedStorageSettings setting = IsolatedStorageSettings.ApplicationSettings;
             if (setting.Contains("SavedTransformBack") == true)
             {
-                setting["SavedTransformBack"] = czt;
+                setting["SavedTransformBack"] = st;
             }
             else
             {
-                setting.Add("SavedTransformBack", czt);
+                setting.Add("SavedTransformBack", st);
             }
             setting.Save();
         }
